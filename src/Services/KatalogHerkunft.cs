@@ -1,0 +1,20 @@
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text.Json;
+using OreScout.Core;
+
+namespace OreScout.Services
+{
+    /// <summary>
+    /// Woher der jetzt verwendete Katalog kam.
+    /// </summary>
+    public enum KatalogHerkunft
+    {
+        /// <summary>
+        /// The catalogue was loaded from the local cache.
+        /// </summary>
+        Zwischenspeicher,
+        Netz,
+        Bestaetigt,
+    }
+}

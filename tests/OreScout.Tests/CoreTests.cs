@@ -19,7 +19,7 @@ public class CoreTests
         new[]
         {
             new Ort("yela", "Yela", "Stanton", "asteroid_belt", "asteroid", new[]
-                { new OrtErz("titan", "ship", 25, true), new OrtErz("kupfer", "ship", 40, false), new OrtErz("gold", "vehicle", 5, false) }),
+                { new OrtErz("titan", "ship", 25, true), new OrtErz("titan", "ship", 10, false), new OrtErz("kupfer", "ship", 40, false), new OrtErz("gold", "vehicle", 5, false) }),
             new Ort("daymar", "Daymar", "Stanton", "moon", "surface", new[]
                 { new OrtErz("titan", "ship", 35, true), new OrtErz("gold", "ship", 20, true),
                   new OrtErz("titan", "fps", 50, false), new OrtErz("unbekannt", "ship", 60, false) }),
@@ -70,7 +70,7 @@ public class CoreTests
         Assert.Equal(6, Katalog.Staffel("kupfer", "asteroid").Count);
         Assert.Empty(Katalog.Staffel("kupfer", "surface"));
 
-        Assert.Equal(new[] { "daymar", "yela", "station" }, Katalog.OrteMitErz("titan", "ship").Select(t => t.Ort.Id));
+        Assert.Equal(new[] { "daymar", "yela", "yela", "station" }, Katalog.OrteMitErz("titan", "ship").Select(t => t.Ort.Id));
         Assert.Equal(50, Assert.Single(Katalog.OrteMitErz("titan", "fps")).Vorkommen.Chance);
     }
 

@@ -182,6 +182,12 @@ public sealed class MiningKatalog
     /// <summary>Orte mit Signalkontext, an denen mindestens ein Vorkommen eine Signatur hat.</summary>
     public IReadOnlyList<Ort> ZerlegbareOrte()
         => Orte
-            .Where(o => !string.IsNullOrEmpty(o.SignalKontext) && VorkommenAn(o).Any(v => v.Signatur != null))
+            .Where(o => !string.IsNullOrEmpty(o.SignalKontext)
+                        && VorkommenAn(o, Abbaumethode(o.SignalKontext)).Any(v => v.Signatur != null))
             .ToList();
+
+    /// <summary>Die Abbaumethode, deren Vorkommen ein Signal-Kontext liest: Handabbau und Fahrzeug
+    /// ihre eigene, alle anderen das Schiff.</summary>
+    internal static string Abbaumethode(string kontext)
+        => kontext.ToLowerInvariant() is "fps" or "vehicle" ? kontext : "ship";
 }

@@ -53,8 +53,8 @@ namespace OreScout.Core
             {
                 amOrt = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
                 // An ore can be listed several times at one location, so only its largest chance
-                // is kept.
-                foreach (var v in katalog.VorkommenAn(ort))
+                // is kept. Only the entries of the context's mining method count.
+                foreach (var v in katalog.VorkommenAn(ort, MiningKatalog.Abbaumethode(kontext)))
                     amOrt[v.Erz.Schluessel] = Math.Max(
                         amOrt.TryGetValue(v.Erz.Schluessel, out var c) ? c : 0, v.Chance);
             }

@@ -14,6 +14,7 @@ public class CoreTests
         {
             new Signal("titan", "asteroid", 2000, "rare"), new Signal("titan", "surface", 2000, "Rare"),
             new Signal("gold", "asteroid", 4000, "legendary"), new Signal("gold", "surface", 3500, "legendary"),
+            new Signal("gold", "vehicle", 4000, "legendary"),
             new Signal("kupfer", "asteroid", 1900, "common"),
         },
         new[]
@@ -25,6 +26,7 @@ public class CoreTests
                   new OrtErz("titan", "fps", 50, false), new OrtErz("unbekannt", "ship", 60, false) }),
             new Ort("aberdeen", "Aberdeen", "Stanton", "moon", "surface", new[] { new OrtErz("kupfer", "ship", 30, true) }),
             new Ort("station", "Station", "Pyro", "mission_location", null, new[] { new OrtErz("titan", "ship", 5, true) }),
+            new Ort("grube", "Grube", "Stanton", "moon", "vehicle", new[] { new OrtErz("gold", "vehicle", 15, true) }),
         }));
 
     [Fact]
@@ -41,6 +43,9 @@ public class CoreTests
         Assert.Equal(25, amOrt.Treffer[0].Chance);
         Assert.False(amOrt.Treffer[1].AmOrt);
         Assert.Single(amOrt.AmOrt);
+        // Mit Fahrzeug-Kontext zaehlen die Fahrzeug-Vorkommen des Ortes.
+        var grube = Katalog.FindeOrt("grube")!;
+        Assert.Equal(15, Assert.Single(SignatureIdentifier.Deute(Katalog, 4000, grube.SignalKontext!, grube).AmOrt).Chance);
     }
 
     [Fact]
@@ -86,7 +91,7 @@ public class CoreTests
         Assert.Equal(3, Katalog.VorkommenAn(daymar, null).Count);
         Assert.Null(Assert.Single(Katalog.VorkommenAn(Katalog.FindeOrt("station"))).Signatur);
 
-        Assert.Equal(new[] { "daymar", "yela" }, Katalog.ZerlegbareOrte().Select(o => o.Id));
+        Assert.Equal(new[] { "daymar", "grube", "yela" }, Katalog.ZerlegbareOrte().Select(o => o.Id));
     }
 
     [Fact]

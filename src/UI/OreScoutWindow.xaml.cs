@@ -665,8 +665,9 @@ namespace OreScout.UI
             {
                 BtnAktualisieren.IsEnabled = true;
                 Neuaufbau();
-                // Appended after Neuaufbau, because Neuaufbau rewrites the footer text.
-                if (_daten.Zustand.LetzterFehler is { } fehler)
+                // Appended after Neuaufbau, because Neuaufbau rewrites the footer text. Without a
+                // catalog Neuaufbau already shows the error.
+                if (Katalog != null && _daten.Zustand.LetzterFehler is { } fehler)
                 {
                     TxtDatenstand.Text += "  -  " + fehler;
                 }

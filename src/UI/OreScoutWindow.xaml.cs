@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Runtime;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -120,8 +119,6 @@ namespace OreScout.UI
         {
             // The parameters are not needed; Neuaufbau reads the current catalog and state from
             // the service.
-            _ = k;
-            _ = h;
             // The catalog event is handled by queuing the rebuild on the window's dispatcher
             // rather than running it here. Control access then happens on the UI thread.
             try { Dispatcher.BeginInvoke(new Action(Neuaufbau)); }

@@ -1,8 +1,3 @@
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text.Json;
-using OreScout.Core;
-
 namespace OreScout.Services
 {
     /// <summary>
